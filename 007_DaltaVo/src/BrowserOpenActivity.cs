@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 using Android.Webkit;
-using Android.Print;
 using Android.Graphics;
 
 namespace DaltaVo

@@ -8,7 +8,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
-using MN.Comm;
+using SELBENOR.Comm;
 using SELBENOR.Controller;
 using SELBENOR.Data;
 using SELBENOR.Model;

@@ -108,11 +108,12 @@ namespace DaltaVo {
 
 		}
 		/// <summary>
-		/// The order matters because the tests are case-sensitive substring matches on lowercase
-		/// names. Chrome agent strings also contain "safari", so chrome must be checked before
+		/// The agent is lower-cased first, so the lowercase names match it in any case. The order
+		/// matters: Chrome agent strings also contain "safari", so chrome must be checked before
 		/// safari.
 		/// </summary>
 		private string Browser(string ug) {
+			ug = ug.ToLower();
 			if (ug.Contains("chrome")) {
 				return "chrome";
 			} else if (ug.Contains("firefox")) {
@@ -149,9 +150,10 @@ namespace DaltaVo {
 
 		/// <summary>
 		/// "android" is checked after "windows" but before "linux", because Android agent strings
-		/// also contain "linux".
+		/// also contain "linux". The agent is lower-cased first, like in Browser.
 		/// </summary>
 		private string System(string ug) {
+			ug = ug.ToLower();
 			if (ug.Contains("windows")) {
 				return "windows";
 			} else if (ug.Contains("android")) {

@@ -4,14 +4,12 @@ using Newtonsoft.Json.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
-using FFImageLoading.Transformations;
 
 
 using SELBENOR.Comm;
@@ -62,7 +60,7 @@ namespace DaltaVo {
 					
 					if (Result == null) {
 						handler.SendMessage(new Message {
-							Arg1 = 2,
+							Arg1 = 1,
 							Obj = "网络异常，稍后重试"
 						});
 					} else {
@@ -70,7 +68,7 @@ namespace DaltaVo {
 						JObject jsonResult = JObject.Parse(Result);
 						if (!System.Convert.ToBoolean(jsonResult["state"])) {
 							handler.SendMessage(new Message {
-								Arg1 = 2,
+								Arg1 = 1,
 								Obj = jsonResult["msg"].ToString()
 							});
 						} else {

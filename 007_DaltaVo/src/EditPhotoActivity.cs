@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Net;
 using Android.OS;
 using Android.Provider;
-using Android.Support.V7.App;
 using Android.Widget;
 using FFImageLoading;
 using SELBENOR.Comm;

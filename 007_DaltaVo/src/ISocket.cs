@@ -1,6 +1,6 @@
 using SELBENOR.BLL;
-using MN.Comm;
-using MN.Config;
+using SELBENOR.Comm;
+using SELBENOR.Config;
 using SELBENOR.Controller;
 using SELBENOR.DAL;
 using SELBENOR.Model;

@@ -3,19 +3,15 @@ using Android.Content;
 using Android.Net;
 using Android.OS;
 using Java.Lang;
-using Java.Net;
 using System;
 using System.Text;
 using SELBENOR.Controller;
 using SELBENOR.Data;
 using SELBENOR.Comm;
 using System.Threading.Tasks;
-using SELBENOR.Model.Entitys;
 using Newtonsoft.Json.Linq;
 using Android.Util;
-using Android.Media;
 using Android;
-using Android.Support.V4.App;
 using Newtonsoft.Json;
 
 namespace DaltaVo
