@@ -47,8 +47,6 @@ namespace Android.Content
         internal readonly int session = Phone.Session;
 
         public Resources Resources => new Resources();
-        public Context ApplicationContext => Android.App.Application.Context;
-        public string GetString(int resId) => Resources.GetString(resId);
         public virtual Java.Lang.Object GetSystemService(string name) => Phone.SystemService(name, session);
         public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent, null, -1, session);
         public virtual void StartService(Intent service) => Phone.StartService(service, session);
@@ -68,8 +66,7 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
-        public const string ActionMain = "android.intent.action.MAIN", ActionView = "android.intent.action.VIEW",
-            ActionGetContent = "android.intent.action.GET_CONTENT", CategoryLauncher = "android.intent.category.LAUNCHER";
+        public const string ActionMain = "android.intent.action.MAIN", ActionGetContent = "android.intent.action.GET_CONTENT", CategoryLauncher = "android.intent.category.LAUNCHER";
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
         readonly List<string> categories = new List<string>();
         internal System.Type Component;
@@ -99,48 +96,20 @@ namespace Android.Content
         public Android.Net.Uri Data { get; set; }
         public ActivityFlags Flags { get; set; }
 
-        public Intent PutExtra(string name, object value)
-        {
-            extras[name] = value;
-            return this;
-        }
-
         public bool HasExtra(string name) => extras.ContainsKey(name);
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-        public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
-
-        public Intent SetType(string type)
-        {
-            MimeType = type;
-            Data = null;
-            return this;
-        }
-
-        public Intent SetDataAndType(Android.Net.Uri data, string type)
-        {
-            Data = data;
-            MimeType = type;
-            return this;
-        }
-
         public bool HasCategory(string category) => categories.Contains(category);
+        public Intent PutExtra(string name, object value) => With(() => extras[name] = value);
+        public Intent SetFlags(ActivityFlags flags) => With(() => Flags = flags);
+        public Intent AddFlags(ActivityFlags flags) => With(() => Flags |= flags);
+        public Intent SetType(string type) => With(() => (MimeType, Data) = (type, null));
+        public Intent SetDataAndType(Android.Net.Uri data, string type) => With(() => (Data, MimeType) = (data, type));
+        public Intent AddCategory(string category) => With(() => categories.Add(category));
 
-        public Intent AddCategory(string category)
+        Intent With(System.Action change)
         {
-            categories.Add(category);
+            change();
             return this;
         }
     }
@@ -152,12 +121,9 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Name { get; set; }
-        public string Icon { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public bool ClearTaskOnLaunch { get; set; }
         public bool AlwaysRetainTaskState { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
@@ -168,8 +134,6 @@ namespace Android.App
     public sealed class ServiceAttribute : Attribute
     {
         public string Name { get; set; }
-        public string Label { get; set; }
-        public bool Enabled { get; set; }
         public bool Exported { get; set; }
     }
 
@@ -196,10 +160,6 @@ namespace Android.App
     public class Activity : ContextThemeWrapper
     {
         internal int state;                 // 0 new, 1 created, 2 started, 3 resumed, -1 destroyed
-        internal Activity caller;
-        internal int requestCode = -1;
-        internal Result resultCode = Result.Canceled;
-        internal Intent resultData;
         internal View focus;
         readonly Window window;
 
@@ -211,7 +171,6 @@ namespace Android.App
         public Intent Intent { get; set; }
         public Window Window => window;
         public IWindowManager WindowManager => new Phone.Wm();
-        public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public bool IsFinishing { get; internal set; }
         public bool IsTaskRoot => Phone.IsTaskRoot(this);
 
@@ -236,12 +195,6 @@ namespace Android.App
                 IsFinishing = true;
                 Phone.Post(() => Phone.FinishNow(this), session);
             }
-        }
-
-        public void SetResult(Result resultCode, Intent data = null)
-        {
-            this.resultCode = resultCode;
-            resultData = data;
         }
 
         protected internal virtual void OnCreate(Bundle savedInstanceState)
@@ -297,29 +250,20 @@ namespace Android.App
         {
         }
 
+        /// <summary>Posts the notification as ongoing: tapping it does not remove it.</summary>
         public void StartForeground(int id, Notification notification)
         {
             foregroundId = id;
+            notification.Ongoing = true;
             Phone.Notify(id, notification, session);
         }
-
-        public void StopForeground(bool removeNotification)
-        {
-            if (removeNotification && foregroundId != 0)
-            {
-                Phone.Cancel(foregroundId);
-            }
-            foregroundId = 0;
-        }
-
-        public void StopSelf() => Phone.StopService(GetType(), session);
     }
 
     public class Notification : Java.Lang.Object
     {
         internal string Title, Text;
         internal PendingIntent ContentIntent;
-        internal bool AutoCancel;
+        internal bool AutoCancel, Ongoing;
 
         public class Builder : Java.Lang.Object
         {
@@ -338,7 +282,7 @@ namespace Android.App
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentIntent(PendingIntent intent) => Set(() => n.ContentIntent = intent);
             public Builder SetAutoCancel(bool autoCancel) => Set(() => n.AutoCancel = autoCancel);
-            public Builder SetOngoing(bool ongoing) => this;
+            public Builder SetOngoing(bool ongoing) => Set(() => n.Ongoing = ongoing);
             public Notification Build() => n;
 
             Builder Set(Action a)
@@ -353,12 +297,7 @@ namespace Android.App
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name;
         }
-
-        public string Id { get; }
-        public string Name { get; }
     }
 
     public class NotificationManager : Java.Lang.Object

@@ -23,8 +23,6 @@ namespace Java.Lang
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
         {
         }
-
-        public IntPtr Handle => IntPtr.Zero;
     }
 
     public interface ICharSequence
@@ -51,10 +49,7 @@ namespace Java.IO
         {
         }
 
-        public string Path => path;
         public string AbsolutePath => System.IO.Path.GetFullPath(path);
-        public string Name => System.IO.Path.GetFileName(path);
-        public bool Exists() => System.IO.File.Exists(path) || Directory.Exists(path);
         public override string ToString() => path;
     }
 }
@@ -165,7 +160,6 @@ namespace Android.Net
             this.text = text;
         }
 
-        public string Scheme => text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null;
         public static Uri Parse(string uriString) => new Uri(uriString);
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
         public override string ToString() => text;
@@ -176,7 +170,7 @@ namespace Android.Provider
 {
     public static class MediaStore
     {
-        public const string ExtraOutput = "output", ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+        public const string ExtraOutput = "output";
     }
 }
 
@@ -216,7 +210,7 @@ namespace FFImageLoading
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Calendar, Camera, Contacts, Location, Microphone, Phone, Photos, Reminders, Sensors, Sms, Storage, Speech }
+    public enum Permission { Unknown, Calendar, Camera, Contacts, Location, Microphone, Phone, Photos, Storage }
     public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
 }
 
@@ -235,13 +229,6 @@ namespace Plugin.Permissions
     public class CameraPermission : BasePermission
     {
         public CameraPermission() : base(Permission.Camera)
-        {
-        }
-    }
-
-    public class StoragePermission : BasePermission
-    {
-        public StoragePermission() : base(Permission.Storage)
         {
         }
     }
@@ -273,7 +260,6 @@ namespace Square.OkHttp
         internal static HttpClient Http => LazyInitializer.EnsureInitialized(ref shared, () => new HttpClient { Timeout = Timeout.InfiniteTimeSpan });
 
         public void SetConnectTimeout(long timeout, TimeUnit unit) => ConnectMillis = unit.ToMillis(timeout);
-        public void SetReadTimeout(long timeout, TimeUnit unit) => ReadMillis = unit.ToMillis(timeout);
         public Call NewCall(Request request) => new Call(this, request);
     }
 
@@ -334,7 +320,6 @@ namespace Square.OkHttp
         }
 
         public bool IsSuccessful => code >= 200 && code < 300;
-        public int Code() => code;
         public ResponseBody Body() => body;
     }
 
@@ -348,7 +333,6 @@ namespace Square.OkHttp
         }
 
         public string String() => Encoding.UTF8.GetString(bytes);
-        public byte[] Bytes() => bytes;
         public Task<byte[]> BytesAsync() => Task.FromResult(bytes);
         public Stream ByteStream() => new MemoryStream(bytes);
     }

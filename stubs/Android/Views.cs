@@ -17,18 +17,10 @@ namespace Android.Text
 {
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
-        {
-            Text = text;
-            Start = start;
-            BeforeCount = before;
-            AfterCount = after;
-        }
-
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
+        public IEnumerable<char> Text { get; internal set; }
+        public int Start { get; internal set; }
+        public int BeforeCount { get; internal set; }
+        public int AfterCount { get; internal set; }
     }
 }
 
@@ -41,20 +33,23 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         internal ViewGroup parent;
-        internal string TypeName;
+        internal string typeName;
+        internal string TypeName { get => typeName ?? GetType().Name; set => typeName = value; }
 
         public View(Context context)
         {
             Context = context;
-            TypeName = GetType().Name;
         }
 
-        public Context Context { get; }
+        internal View()
+        {
+        }
+
+        public Context Context { get; internal set; }
         public int Id { get; set; }
         public ViewStates Visibility { get; set; }
         public bool Enabled { get; set; } = true;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public Java.Lang.Object Tag { get; set; }
         public bool IsFocused => (Context as Activity)?.focus == this;
         public bool HasFocus => (Context as Activity)?.focus?.Within(this) == true;
         public IBinder WindowToken => Phone.Token;
@@ -98,7 +93,7 @@ namespace Android.Views
             return Click != null;
         }
 
-        internal void RaiseFocus(bool hasFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
+        internal void RaiseFocus(bool hasFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs { HasFocus = hasFocus });
 
         internal bool Within(View ancestor)
         {
@@ -114,12 +109,7 @@ namespace Android.Views
 
         public class FocusChangeEventArgs : EventArgs
         {
-            public FocusChangeEventArgs(bool hasFocus)
-            {
-                HasFocus = hasFocus;
-            }
-
-            public bool HasFocus { get; }
+            public bool HasFocus { get; internal set; }
         }
     }
 
@@ -127,12 +117,7 @@ namespace Android.Views
     {
         internal readonly List<View> children = new List<View>();
 
-        public ViewGroup(Context context) : base(context)
-        {
-        }
-
         public int ChildCount => children.Count;
-        public View GetChildAt(int index) => children[index];
 
         public virtual void AddView(View child)
         {
@@ -188,7 +173,7 @@ namespace Android.Views
 
         internal Window(Context context)
         {
-            Decor = new ViewGroup(context) { TypeName = "DecorView" };
+            Decor = new ViewGroup { Context = context };
         }
 
         public View DecorView => Decor;
@@ -241,10 +226,6 @@ namespace Android.Widget
     {
         string text = "";
 
-        public TextView(Context context) : base(context)
-        {
-        }
-
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public int LineCount => text.Split('\n').Length;
         public int Height { get; private set; }
@@ -256,7 +237,7 @@ namespace Android.Widget
             {
                 var before = text.Length;
                 text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before, text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs { Text = text, BeforeCount = before, AfterCount = text.Length });
             }
         }
 
@@ -269,25 +250,15 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context)
-        {
-        }
     }
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context)
-        {
-        }
     }
 
     public abstract class CompoundButton : Button
     {
         bool isChecked;
-
-        protected CompoundButton(Context context) : base(context)
-        {
-        }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
@@ -300,7 +271,7 @@ namespace Android.Widget
                 {
                     isChecked = value;
                     Changed();
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs { IsChecked = value });
                 }
             }
         }
@@ -313,21 +284,12 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
+            public bool IsChecked { get; internal set; }
         }
     }
 
     public class RadioButton : CompoundButton
     {
-        public RadioButton(Context context) : base(context)
-        {
-        }
-
         public override void Toggle()
         {
             if (!Checked)
@@ -350,56 +312,33 @@ namespace Android.Widget
 
     public class ToggleButton : CompoundButton
     {
-        public ToggleButton(Context context) : base(context)
-        {
-        }
     }
 
     public class ImageView : View
     {
         internal string Image;
 
-        public ImageView(Context context) : base(context)
-        {
-        }
-
         public void SetImageResource(int resId) => Image = Phone.NameOf("Drawable", resId) ?? resId.ToString();
     }
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context)
-        {
-        }
     }
 
     public class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context)
-        {
-        }
     }
 
     public class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context context) : base(context)
-        {
-        }
     }
 
     public class GridLayout : ViewGroup
     {
-        public GridLayout(Context context) : base(context)
-        {
-        }
     }
 
     public class RelativeLayout : ViewGroup
     {
-        public RelativeLayout(Context context) : base(context)
-        {
-        }
-
         public new class LayoutParams : ViewGroup.LayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
@@ -412,10 +351,6 @@ namespace Android.Widget
     public abstract class AdapterView : ViewGroup
     {
         BaseAdapter adapter;
-
-        protected AdapterView(Context context) : base(context)
-        {
-        }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
@@ -441,37 +376,23 @@ namespace Android.Widget
         }
 
         internal void PerformItemClick(int position) =>
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, children[position], position, adapter.GetItemId(position)));
+            ItemClick?.Invoke(this, new ItemClickEventArgs { Parent = this, View = children[position], Position = position, Id = adapter.GetItemId(position) });
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
+            public AdapterView Parent { get; internal set; }
+            public View View { get; internal set; }
+            public int Position { get; internal set; }
+            public long Id { get; internal set; }
         }
     }
 
     public class ListView : AdapterView
     {
-        public ListView(Context context) : base(context)
-        {
-        }
     }
 
     public class GridView : AdapterView
     {
-        public GridView(Context context) : base(context)
-        {
-        }
     }
 
     public abstract class BaseAdapter : Java.Lang.Object
@@ -506,8 +427,6 @@ namespace Android.Widget
         public static Toast MakeText(Context context, string text, ToastLength duration) =>
             context == null ? throw new NullReferenceException() : new Toast(text, context.session);
 
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => MakeText(context, context?.GetString(resId), duration);
-
         public void SetGravity(GravityFlags gravity, int xOffset, int yOffset)
         {
         }
@@ -534,36 +453,25 @@ namespace Android.Widget
             if (Phone.Menu == this)
             {
                 Phone.Menu = null;
-                DismissEvent?.Invoke(this, new DismissEventArgs(this));
+                DismissEvent?.Invoke(this, new DismissEventArgs { Menu = this });
             }
         }
 
         internal void Pick(IMenuItem item)
         {
-            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs { Handled = true, Item = item });
             Dismiss();
         }
 
         public class MenuItemClickEventArgs : EventArgs
         {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item)
-            {
-                Handled = handled;
-                Item = item;
-            }
-
             public bool Handled { get; set; }
-            public IMenuItem Item { get; }
+            public IMenuItem Item { get; internal set; }
         }
 
         public class DismissEventArgs : EventArgs
         {
-            public DismissEventArgs(PopupMenu menu)
-            {
-                Menu = menu;
-            }
-
-            public PopupMenu Menu { get; }
+            public PopupMenu Menu { get; internal set; }
         }
     }
 }
@@ -598,15 +506,14 @@ namespace Android.Webkit
     public class WebView : View
     {
         internal readonly Dictionary<string, Java.Lang.Object> Interfaces = new Dictionary<string, Java.Lang.Object>();
-        internal WebViewClient Client;
-
-        public WebView(Context context) : base(context)
-        {
-        }
 
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
-        public void SetWebViewClient(WebViewClient client) => Client = client;
+
+        public void SetWebViewClient(WebViewClient client)
+        {
+        }
+
         public virtual void LoadUrl(string url) => Url = url;
         public virtual void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) => Interfaces[interfaceName] = obj;
     }
