@@ -648,8 +648,16 @@ namespace DaltaVo
                 Friend _friend = await IRead.UpdateFriendAsync(DataSouse.Token, relation_guid);
                 if (_friend != null)
                 {
-                    // The fetched friend is put at the front without removing an existing copy.
-                    souse.FriendItems.Insert(0, _friend);
+                    // The fetched friend replaces the cached copy; a friend not yet cached is added at the front.
+                    int index = souse.FriendItems.FindIndex(friend => friend.Friend_GUID == _friend.Friend_GUID);
+                    if (index >= 0)
+                    {
+                        souse.FriendItems[index] = _friend;
+                    }
+                    else
+                    {
+                        souse.FriendItems.Insert(0, _friend);
+                    }
                     DataSouse.ListFriend = JsonConvert.SerializeObject(souse.FriendItems);
                     lock (DataSouse.GetActivityMessage)
                     {
@@ -893,7 +901,7 @@ namespace DaltaVo
         /// </summary>
         public async Task AddChildAccountAsync()
         {
-            // Same as the friend step of UpdateUserinfomationAsync, with no profile refresh.
+            // Like the friend step of UpdateUserinfomationAsync, but always inserts, with no profile refresh.
             if (state)
             {
                 Friend _friend = await IRead.UpdateFriendAsync(DataSouse.Token, relation_guid);

@@ -12,7 +12,7 @@ namespace SELBENOR.Config
         /// <summary>
         /// 数据库路径，{0} 为 "comm" 或用户ID
         /// </summary>
-        public static string DBPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "{0}.db3");
+        public static string DBPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "{0}.db3");
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ namespace DaltaVo.Tests
 
         public string Login(string userNo, string password)
         {
-            return Do("wait 2.5", "type editTextUserNo " + userNo, "type editTextPassword " + password, "tap buttonLogin", "wait 1.5");
+            return Do("wait 2.5", "type editTextUserNo " + userNo, "type editTextPassword " + password, "tap buttonLogin", "wait 2");
         }
 
         /// <summary>Acts as a visitor or web client typing a line on the service's standard input.</summary>
