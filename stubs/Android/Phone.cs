@@ -63,9 +63,16 @@ sealed class Looper : SynchronizationContext
     internal bool Enqueue(Action action)
     {
         Interlocked.Increment(ref Busy);
-        if (queue.TryAdd(action))
+        try
         {
-            return true;
+            if (queue.TryAdd(action))
+            {
+                return true;
+            }
+        }
+        catch (InvalidOperationException)
+        {
+            // The phone has stopped: the post is dropped, as a quit Looper drops it.
         }
         Interlocked.Decrement(ref Busy);
         return false;

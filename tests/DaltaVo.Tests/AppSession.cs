@@ -46,9 +46,20 @@ namespace DaltaVo.Tests
             return printed;
         }
 
+        /// <summary>Waits until the screen shows the text, at most ten seconds; returns the last screen.</summary>
+        public string Until(string text)
+        {
+            string screen = Phone.Command("screen");
+            for (int i = 0; i < 40 && !screen.Contains(text); i++)
+            {
+                screen = Phone.Command("wait 0.25");
+            }
+            return screen;
+        }
+
         public string Login(string userNo, string password)
         {
-            return Do("wait 2.5", "type editTextUserNo " + userNo, "type editTextPassword " + password, "tap buttonLogin", "wait 2");
+            return Until("== LoginActivity") + Do("type editTextUserNo " + userNo, "type editTextPassword " + password, "tap buttonLogin", "wait 2");
         }
 
         /// <summary>Acts as a visitor or web client typing a line on the service's standard input.</summary>

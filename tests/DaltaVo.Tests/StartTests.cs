@@ -21,7 +21,7 @@ namespace DaltaVo.Tests
             using (var app = new AppSession(false, () => { SaveAccount(1, "older", DateTime.Now.AddDays(-1)); SaveAccount(2, "newer", DateTime.Now); }))
             {
                 Assert.Contains("== SplashActivity", app.Do("screen"));
-                string login = app.Do("wait 2.5");
+                string login = app.Until("== LoginActivity");
                 Assert.Contains("== LoginActivity", login);
                 Assert.Contains("editTextUserNo EditText \"newer\"", login);
             }
@@ -45,7 +45,7 @@ namespace DaltaVo.Tests
         {
             using (var app = new AppSession())
             {
-                string main = app.Do("screen");
+                string main = app.Until("textViewTitle TextView \"小蜜蜂数字渔塘\"");
                 Assert.Contains("== MainActivity", main);
                 Assert.Contains("textViewTitle TextView \"小蜜蜂数字渔塘\"", main);
                 Assert.Contains("notification 1100: 小蜜蜂数字渔塘 | 消息服务运行中", main);
@@ -61,7 +61,7 @@ namespace DaltaVo.Tests
         {
             using (var app = new AppSession())
             {
-                Assert.Contains("\"你好，请问这款产品现在有优惠吗？\"", app.Do("screen"));
+                Assert.Contains("访客 刘先生 | 你好，请问这款产品现在有优惠吗？", app.Until("访客 刘先生 | 你好") + app.Do("wait 0.5"));
                 var stored = new SELBENOR.BLL.ConversationMessage(101).GetModel("10bcc89f-5a23-4e62-b4da-04fc29b4dd26");
                 Assert.Equal(AppSession.Visitor, stored.Relation_GUID);
                 // Another connection of the same user asks for history: nothing is left unreceived.
