@@ -50,6 +50,8 @@ namespace DaltaVo
                 connResult.AsyncWaitHandle.WaitOne(1000);
                 if (connResult.IsCompleted == true)
                 {
+                    // A refused connect completes too: EndConnect throws it into the reconnect below.
+                    DataSouse.socket.EndConnect(connResult);
                     lock (DataSouse.GetActivityMessage)
                     {
                         DataSouse.GetActivityMessage.Add(new ActivityMessage { Message = "小蜜蜂数字渔塘" });
