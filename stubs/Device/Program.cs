@@ -12,9 +12,7 @@ namespace Device
         {
             HttpClient.DefaultProxy = new WebProxy(Environment.GetEnvironmentVariable("CHAT_PROXY") ?? "http://127.0.0.1:5080");
             Android.Host.Phone.Start(typeof(DaltaVo.SplashActivity).Assembly);
-            Console.Write(Android.Host.Phone.Command("screen"));
             Android.Host.Phone.RunConsole();
-            Android.Host.Phone.Stop();
         }
     }
 }
