@@ -38,10 +38,11 @@ namespace DaltaVo
                 if (_conversationMessageItems is null)
                 {
                     var conversationMessage = new SELBENOR.BLL.ConversationMessage(souse.Uid);
-                    _conversationMessageItems = ITime.GenerateTimeString(conversationMessage.Query($"SELECT * FROM ConversationMessage WHERE Relation_GUID=?", mm_Temp.Temp_GUID));
+                    _conversationMessageItems = conversationMessage.Query($"SELECT * FROM ConversationMessage WHERE Relation_GUID=?", mm_Temp.Temp_GUID);
                     // Sorts ascending by Time so the oldest message is at the top. Equal times
                     // keep a 0 result, so the comparer stays consistent for List.Sort.
                     _conversationMessageItems.Sort((L, R) => L.Time == R.Time ? 0 : L.Time < R.Time ? -1 : 1);
+                    ITime.GenerateTimeString(_conversationMessageItems);
                 }
                 return _conversationMessageItems;
             }

@@ -191,7 +191,8 @@ namespace FFImageLoading
     {
         public static ImageService Instance { get; } = new ImageService();
         public TaskParameter LoadUrl(string url) => new TaskParameter(url);
-        public TaskParameter LoadCompiledResource(string resourceName) => new TaskParameter(resourceName.Replace("@drawable/", ""));
+        // Like the library, the resource is named without folder and extension: "@drawable/a.png" is drawable a.
+        public TaskParameter LoadCompiledResource(string resourceName) => new TaskParameter(Path.GetFileNameWithoutExtension(resourceName));
     }
 
     /// <summary>Nothing is fetched or decoded: the view just shows which source it was given.</summary>
