@@ -46,15 +46,20 @@ namespace DaltaVo.Tests
             return printed;
         }
 
-        /// <summary>Waits until the screen shows the text, at most ten seconds; returns the last screen.</summary>
-        public string Until(string text)
+        /// <summary>Looks at the screen until done says so, at most ten seconds; returns the last look.</summary>
+        public string Until(Func<string, bool> done)
         {
             string screen = Phone.Command("screen");
-            for (int i = 0; i < 40 && !screen.Contains(text); i++)
+            for (int i = 0; i < 40 && !done(screen); i++)
             {
-                screen = Phone.Command("wait 0.25");
+                screen = Do("wait 0.25", "screen");
             }
             return screen;
+        }
+
+        public string Until(string text)
+        {
+            return Until(screen => screen.Contains(text));
         }
 
         public string Login(string userNo, string password)

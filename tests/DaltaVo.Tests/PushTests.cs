@@ -22,16 +22,6 @@ namespace DaltaVo.Tests
             return app;
         }
 
-        /// <summary>Looks at the screen every 0.2 s, at most 5 s, until done; returns the last look.</summary>
-        static string Until(AppSession app, Func<string, bool> done)
-        {
-            string screen = string.Empty;
-            for (int i = 0; i < 25 && !done(screen = app.Do("wait 0.2", "screen")); i++)
-            {
-            }
-            return screen;
-        }
-
         static string Tips()
         {
             string tips = string.Empty;
@@ -49,19 +39,19 @@ namespace DaltaVo.Tests
             using (var app = Online())
             {
                 app.Send("{\"user_guid\":102,\"operate\":\"groupcreate\",\"data\":{\"group_name\":\"项目组\",\"users\":[101]}}");
-                Assert.Contains("\"项目组\"", Until(app, s => s.Contains("\"项目组\"")));
+                Assert.Contains("\"项目组\"", app.Until(s => s.Contains("\"项目组\"")));
                 // Each push fetches the group as it is then, so the next change waits for its tip.
                 string[] pushes = { GroupOp("groupuserdel", "{\"groupperson_guid\":\"10ecf7b6-e8d5-460f-89d9-43fdb8526101\"}"), GroupOp("groupuseradd", "{\"user_guid\":103}"), GroupOp("groupuserdel", "{\"groupperson_guid\":\"b2ad088c-8d0e-45a3-96d5-4ccb59581d69\"}") };
                 for (int i = 0; i < pushes.Length; i++)
                 {
                     app.Send(pushes[i]);
-                    Until(app, s => Tips().Split('\n').Length > i + 1);
+                    app.Until(s => Tips().Split('\n').Length > i + 1);
                 }
                 Assert.Equal("\"李娜\" 已将 \"王芳\" 移除群\n\"李娜\" 邀请 \"王芳\" 加入到群聊\n你被 \"李娜\" 移除群聊\n", Tips());
-                Assert.DoesNotContain("\"市场部\"", Until(app, s => !s.Contains("\"市场部\"")));
+                Assert.DoesNotContain("\"市场部\"", app.Until(s => !s.Contains("\"市场部\"")));
                 DataSouse.Token = "expired";
                 app.Send("{\"user_guid\":102,\"operate\":\"groupcreate\",\"data\":{\"users\":[101]}}");
-                Assert.Contains("toast: 网络故障，群更新失败", Until(app, s => s.Contains("toast:")));
+                Assert.Contains("toast: 网络故障，群更新失败", app.Until(s => s.Contains("toast:")));
             }
         }
 
@@ -72,7 +62,7 @@ namespace DaltaVo.Tests
             {
                 app.Send("{\"user_guid\":101,\"operate\":\"delconversation\",\"messagetype\":2,\"relation_guid\":\"" + AppSession.Visitor + "\"}");
                 app.Send("{\"user_guid\":101,\"operate\":\"delconversation\",\"messagetype\":0,\"relation_guid\":\"" + Lina + "\"}");
-                string main = Until(app, s => !s.Contains("\"访客 刘先生\"") && !s.Contains("\"李娜\""));
+                string main = app.Until(s => !s.Contains("\"访客 刘先生\"") && !s.Contains("\"李娜\""));
                 Assert.DoesNotContain("\"访客 刘先生\"", main);
                 Assert.DoesNotContain("\"李娜\"", main);
                 Assert.Contains("\"市场部\"", main);
@@ -90,7 +80,7 @@ namespace DaltaVo.Tests
                     app.Send(LinaSays(type, relation, "静音"));
                     app.Send("{\"user_guid\":101,\"operate\":\"warn\",\"messagetype\":" + type + ",\"relation_guid\":\"" + warn + "\"}");
                     app.Send(LinaSays(type, relation, "响铃"));
-                    string main = Until(app, s => s.Contains(title + " | 响铃"));
+                    string main = app.Until(s => s.Contains(title + " | 响铃"));
                     Assert.DoesNotContain(title + " | 静音", main);
                     Assert.Contains(title + " | 响铃", main);
                 }
@@ -107,7 +97,7 @@ namespace DaltaVo.Tests
                 other.Send(Encoding.UTF8.GetBytes("{\"user_guid\":101,\"operate\":\"conn\"}"));
                 byte[] buffer = new byte[1024];
                 Assert.Contains("\"conn\"", Encoding.UTF8.GetString(buffer, 0, other.Receive(buffer)));
-                string login = Until(app, s => s.Contains("toast:"));
+                string login = app.Until(s => s.Contains("toast:"));
                 Assert.Contains("== LoginActivity", login);
                 Assert.Contains("toast: 账号在其他设备登录", login);
                 Assert.DoesNotContain("notification 1100", login);
@@ -128,15 +118,15 @@ namespace DaltaVo.Tests
                 try
                 {
                     // Once the first retry is due, no title claims the link while it is down.
-                    Until(app, s => s.Contains("\"等待重连\""));
+                    app.Until(s => s.Contains("\"等待重连\""));
                     for (int i = 0; i < 4; i++)
                     {
                         Assert.Matches("textViewTitle TextView \"(等待重连|正在连接)\"", app.Do("wait 0.7"));
                     }
                     server = ChatServer.Start();
-                    Assert.Contains("textViewTitle TextView \"小蜜蜂数字渔塘\"", Until(app, s => s.Contains("\"小蜜蜂数字渔塘\"")));
+                    Assert.Contains("textViewTitle TextView \"小蜜蜂数字渔塘\"", app.Until(s => s.Contains("\"小蜜蜂数字渔塘\"")));
                     server.Handle("{\"user_guid\":\"" + AppSession.Visitor + "\",\"operate\":\"sendmessage\",\"messagetype\":2,\"data\":{\"relation_guid\":\"" + AppSession.Visitor + "\",\"contents\":\"又在线了\"}}");
-                    Assert.Contains("访客 刘先生 | 又在线了", Until(app, s => s.Contains("又在线了")));
+                    Assert.Contains("访客 刘先生 | 又在线了", app.Until(s => s.Contains("又在线了")));
                 }
                 finally
                 {
@@ -153,7 +143,7 @@ namespace DaltaVo.Tests
             using (var app = Online())
             {
                 DataSouse.SendMessage(101, 2, Guid.NewGuid().ToString(), "你好");
-                Assert.Contains("textViewTitle TextView \"会话不存在或无权发送\"", Until(app, s => s.Contains("会话不存在")));
+                Assert.Contains("textViewTitle TextView \"会话不存在或无权发送\"", app.Until(s => s.Contains("会话不存在")));
             }
         }
     }
