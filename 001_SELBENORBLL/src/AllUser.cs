@@ -19,6 +19,7 @@ namespace SELBENOR.BLL
         /// The second argument asks SQLite-net to store DateTime values as ticks.
         /// </summary>
         private SQLiteConnection Db { get { return new SQLiteConnection(string.Format(ValueString.DBPath, "comm"), true); } }
+        private static readonly object locker = new object();
 
         #region  BasicMethod
 
@@ -27,13 +28,12 @@ namespace SELBENOR.BLL
         /// </summary>
         public int Insert(SELBENOR.Model.AllUser mm_AllUser)
         {
-            // The lock, the using and the call below each read Db, so each one gets its own
-            // connection object.
-            lock (Db)
+            // One lock for every instance; each call opens its own connection and disposes it.
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
-                    return Db.Insert(mm_AllUser);
+                    return db.Insert(mm_AllUser);
                 }
             }
         }
@@ -44,11 +44,11 @@ namespace SELBENOR.BLL
         /// </summary>
         public int Update(SELBENOR.Model.AllUser mm_AllUser)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
-                    return Db.Update(mm_AllUser);
+                    return db.Update(mm_AllUser);
                 }
             }
         }
@@ -59,13 +59,13 @@ namespace SELBENOR.BLL
         /// </summary>
         public SELBENOR.Model.AllUser GetModel(int AllUser_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // Get throws when no row has this primary key. Use Exists first if the record
                     // may be absent.
-                    return Db.Get<SELBENOR.Model.AllUser>(AllUser_GUID);
+                    return db.Get<SELBENOR.Model.AllUser>(AllUser_GUID);
                 }
             }
         }
@@ -75,13 +75,13 @@ namespace SELBENOR.BLL
         /// </summary>
         public bool Exists(int AllUser_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // Find returns null instead of throwing when the key is missing, which is what
                     // makes this a plain existence check.
-                    return Db.Find<SELBENOR.Model.AllUser>(AllUser_GUID) != null;
+                    return db.Find<SELBENOR.Model.AllUser>(AllUser_GUID) != null;
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace SELBENOR.BLL
         /// </summary>
         public TableQuery<SELBENOR.Model.AllUser> Table()
         {
-            lock (Db)
+            lock (locker)
             {
                 using (Db)
                 {
@@ -108,13 +108,13 @@ namespace SELBENOR.BLL
         /// </summary>
         public List<SELBENOR.Model.AllUser> Query(string Query, int AllUser_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // AllUser_GUID is bound to the single "?" placeholder, so Query must contain
                     // exactly one.
-                    return Db.Query<SELBENOR.Model.AllUser>(Query, AllUser_GUID);
+                    return db.Query<SELBENOR.Model.AllUser>(Query, AllUser_GUID);
                 }
             }
         }
@@ -128,12 +128,12 @@ namespace SELBENOR.BLL
         /// </summary>
         public int Delete(int AllUser_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // Returns the number of rows removed: 0 when no user has this key.
-                    return Db.Delete<SELBENOR.Model.AllUser>(AllUser_GUID);
+                    return db.Delete<SELBENOR.Model.AllUser>(AllUser_GUID);
                 }
             }
         }

@@ -24,6 +24,7 @@ namespace SELBENOR.BLL
         /// values are stored as ticks.
         /// </summary>
         private SQLiteConnection Db { get { return new SQLiteConnection(string.Format(ValueString.DBPath, uid), true); } }
+        private static readonly object locker = new object();
 
         #region  BasicMethod
 
@@ -32,11 +33,11 @@ namespace SELBENOR.BLL
         /// </summary>
         public int Insert(SELBENOR.Model.ConversationMessage mm_ConversationMessage)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
-                    return Db.Insert(mm_ConversationMessage);
+                    return db.Insert(mm_ConversationMessage);
                 }
             }
         }
@@ -47,11 +48,11 @@ namespace SELBENOR.BLL
         /// </summary>
         public int Update(SELBENOR.Model.ConversationMessage mm_ConversationMessage)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
-                    return Db.Update(mm_ConversationMessage);
+                    return db.Update(mm_ConversationMessage);
                 }
             }
         }
@@ -62,12 +63,12 @@ namespace SELBENOR.BLL
         /// </summary>
         public SELBENOR.Model.ConversationMessage GetModel(string MessageReceive_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // The key is a string, and Get throws if no message matches it.
-                    return Db.Get<SELBENOR.Model.ConversationMessage>(MessageReceive_GUID);
+                    return db.Get<SELBENOR.Model.ConversationMessage>(MessageReceive_GUID);
                 }
             }
         }
@@ -77,12 +78,12 @@ namespace SELBENOR.BLL
         /// </summary>
         public bool Exists(object MessageReceive_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // Returns false rather than throwing when the key is not found.
-                    return Db.Find<SELBENOR.Model.ConversationMessage>(MessageReceive_GUID) != null;
+                    return db.Find<SELBENOR.Model.ConversationMessage>(MessageReceive_GUID) != null;
                 }
             }
         }
@@ -92,7 +93,7 @@ namespace SELBENOR.BLL
         /// </summary>
         public TableQuery<SELBENOR.Model.ConversationMessage> Table()
         {
-            lock (Db)
+            lock (locker)
             {
                 using (Db)
                 {
@@ -107,12 +108,12 @@ namespace SELBENOR.BLL
         /// </summary>
         public List<SELBENOR.Model.ConversationMessage> Query(string Query, string Relation_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
                     // Relation_GUID fills the one "?" placeholder in Query.
-                    return Db.Query<SELBENOR.Model.ConversationMessage>(Query, Relation_GUID);
+                    return db.Query<SELBENOR.Model.ConversationMessage>(Query, Relation_GUID);
                 }
             }
         }
@@ -126,11 +127,11 @@ namespace SELBENOR.BLL
         /// </summary>
         public int Delete(string MessageReceive_GUID)
         {
-            lock (Db)
+            lock (locker)
             {
-                using (Db)
+                using (var db = Db)
                 {
-                    return Db.Delete<SELBENOR.Model.ConversationMessage>(MessageReceive_GUID);
+                    return db.Delete<SELBENOR.Model.ConversationMessage>(MessageReceive_GUID);
                 }
             }
         }
