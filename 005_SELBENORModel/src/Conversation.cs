@@ -31,6 +31,7 @@ namespace SELBENOR.Model
         /// <summary>
         /// 对话方头像
         /// </summary>
+        [Ignore]
         public List<Photo> PhotoSrcs { get; set; }
 
         /// <summary>

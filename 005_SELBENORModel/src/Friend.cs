@@ -4,9 +4,8 @@ using SQLite;
 namespace SELBENOR.Model
 {
     /// <summary>
-    /// Adder_GUID alone is the primary key, so the table holds at most one row per adding user. A
-    /// second insert with the same value conflicts unless it replaces the first. String columns
-    /// have no MaxLength, so SQLite-net declares them with its default varchar size. DateTime
+    /// Friend_GUID is the primary key, so each friendship of the logged-in user is its own row;
+    /// FirstChar is derived on load and not stored. String columns have no MaxLength, so SQLite-net declares them with its default varchar size. DateTime
     /// columns are stored in the format the connection chooses.
     /// </summary>
     [Table("Friend")]
@@ -15,7 +14,6 @@ namespace SELBENOR.Model
         /// <summary>
         /// 加好友人id 当前登陆id
         /// </summary>
-        [PrimaryKey]
         public int Adder_GUID { get; set; }
 
         /// <summary>
@@ -53,6 +51,7 @@ namespace SELBENOR.Model
         /// <summary>
         /// 朋友ID
         /// </summary>
+        [PrimaryKey]
         public string Friend_GUID { get; set; }
         /// <summary>
         /// 昵称
@@ -93,6 +92,7 @@ namespace SELBENOR.Model
         /// <summary>
         /// 第一个英文字母
         /// </summary>
+        [Ignore]
         public char FirstChar { get; set; }
     }
 }

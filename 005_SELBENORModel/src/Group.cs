@@ -18,6 +18,7 @@ namespace SELBENOR.Model
         /// <summary>
         /// 讨论组基础信息
         /// </summary>
+        [Ignore]
         public GroupChildBaseInfo BaseInfo { get; set; }
         /// <summary>
         /// 讨论组资源
@@ -53,6 +54,7 @@ namespace SELBENOR.Model
         /// <summary>
         /// 讨论组参与人员
         /// </summary>
+        [Ignore]
         public List<GroupChildPerson> GroupPersons { get; set; }
     }
 

@@ -17,6 +17,7 @@ namespace SELBENOR.Model
         /// <summary>
         /// 访客基础信息
         /// </summary>
+        [Ignore]
         public TempChildBaseInfo BaseInfo { get; set; }
         /// <summary>
         /// 配置
