@@ -114,14 +114,13 @@ namespace SELBENOR.Data
                     foreach (var item in _Items)
                     {                        
                         // The display name falls back in order: CnName beats NickName, which beats
-                        // UserNo. Only the empty string counts as absent, so a null NickName or
-                        // CnName still overrides the name.
+                        // UserNo. A null or empty NickName or CnName counts as absent.
                         item.Name = item.UserNo;
-                        if (item.NickName != string.Empty)
+                        if (!string.IsNullOrEmpty(item.NickName))
                         {
                             item.Name = item.NickName;
                         }
-                        if (item.CnName != string.Empty)
+                        if (!string.IsNullOrEmpty(item.CnName))
                         {
                             item.Name = item.CnName;
                         }                                                                        
@@ -149,10 +148,11 @@ namespace SELBENOR.Data
         /// <summary>
         /// Returns the friends grouped by index letter, A to Z and then '#'. Within a letter they
         /// keep their input order. Only the first friend of each letter keeps its letter; the rest
-        /// get '*', meaning no section header.
+        /// get '*', meaning no section header. Each call starts from freshly loaded friends.
         /// </summary>
         public List<Friend> ItemsSort()
         {
+            _Items = null;
             var ItemsNew = new List<Friend>(); 
             foreach (var C in "ABCDEFGHIJKLMNOPQRSTUVWXYZ#".ToCharArray())
             {                
@@ -167,9 +167,6 @@ namespace SELBENOR.Data
                         }
                         else
                         {
-                            // This overwrites FirstChar on the cached Items. A second call
-                            // therefore drops every '*' friend, because '*' matches no letter in
-                            // the loop. Call it only once per IFriend.
                             item.FirstChar = '*';
                         }
                         ItemsNew.Add(item);                     
@@ -222,11 +219,11 @@ namespace SELBENOR.Data
                             var SinglePhoto = new List<Photo>() { new Photo { PhotoSrc = item.PhotoSrc } };
                             var conversation = new Conversation { KeyGUID = item.Friend_GUID, MessageType = 0, PhotoSrcs = SinglePhoto, LastConversationContents = string.Empty, LastConversationTime = item.ConversationLastTime, UNRead = 0 };
                             conversation.Name = item.UserNo;
-                            if (item.NickName != string.Empty)
+                            if (!string.IsNullOrEmpty(item.NickName))
                             {
                                 conversation.Name = item.NickName;
                             }
-                            if (item.CnName != string.Empty)
+                            if (!string.IsNullOrEmpty(item.CnName))
                             {
                                 conversation.Name = item.CnName;
                             }

@@ -36,6 +36,13 @@ namespace DaltaVo.Tests
             }
         }
 
+        /// <summary>Connections still open on the database file (Linux: the process's file handles on it).</summary>
+        static int OpenHandles(string db)
+        {
+            string file = Path.GetFullPath(string.Format(ValueString.DBPath, db));
+            return Directory.GetFiles("/proc/self/fd").Count(fd => new FileInfo(fd).LinkTarget == file);
+        }
+
         [Fact]
         public void CreateAndDropTables()
         {
@@ -66,6 +73,8 @@ namespace DaltaVo.Tests
             Assert.Equal(1, bll.Delete(1));
             Assert.False(bll.Exists(1));
             Assert.True(bll.Exists(2));
+            // Only the connection of Table()'s deferred query may stay open.
+            Assert.True(OpenHandles("comm") <= 1);
         }
 
         [Fact]
@@ -86,6 +95,7 @@ namespace DaltaVo.Tests
             Assert.Equal(new[] { "m3" }, bll.Table().ToList().Select(m => m.MessageReceive_GUID).ToArray());
             Assert.Equal(1, bll.Delete("m3"));
             Assert.Empty(bll.Table().ToList());
+            Assert.True(OpenHandles("5") <= 2);
         }
 
         static string FriendJson(string userNo, string nickName, string cnName)
@@ -96,10 +106,12 @@ namespace DaltaVo.Tests
         [Fact]
         public void FriendsSortByIndexLetter()
         {
-            string list = "[" + string.Join(",", FriendJson("9lives", "", ""), FriendJson("u1", "", "张三"), FriendJson("u2", "Amy", ""), FriendJson("u3", "Zed", ""), FriendJson("u4", "Bob", "阿里")) + "]";
-            var items = new IFriend(list).ItemsSort();
-            Assert.Equal(new[] { "Amy", "阿里", "张三", "Zed", "9lives" }, items.Select(f => f.Name).ToArray());
-            Assert.Equal("A*Z*#", new string(items.Select(f => f.FirstChar).ToArray()));
+            string list = "[" + string.Join(",", FriendJson("9lives", "", ""), FriendJson("u1", "", "张三"), FriendJson("u2", "Amy", ""), FriendJson("u3", "Zed", ""), FriendJson("u4", "Bob", "阿里"), FriendJson("u5", null, null)) + "]";
+            var friends = new IFriend(list);
+            var items = friends.ItemsSort();
+            Assert.Equal(new[] { "Amy", "阿里", "u5", "张三", "Zed", "9lives" }, items.Select(f => f.Name).ToArray());
+            Assert.Equal("A*UZ*#", new string(items.Select(f => f.FirstChar).ToArray()));
+            Assert.Equal("A*UZ*#", new string(friends.ItemsSort().Select(f => f.FirstChar).ToArray()));
         }
 
         static JObject Info(int uid, bool shown)
