@@ -224,7 +224,8 @@ namespace DaltaVo
                     {
                         // Only messages whose Relation_GUID matches this visitor's Temp_GUID are
                         // shown here.
-                        var messages = DataSouse.GetMessage.FindAll(item => item.Relation_GUID == mm_Temp.Temp_GUID);
+                        List<ConversationMessage> messages;
+                        lock (DataSouse.GetMessage) messages = DataSouse.GetMessage.FindAll(item => item.Relation_GUID == mm_Temp.Temp_GUID);
 
                         if (messages.Count > 0)
                         {
@@ -250,11 +251,12 @@ namespace DaltaVo
                             });
                         }
 
-                        // Replaces the whole shared list with an empty one once it was non-empty,
-                        // whether or not anything matched this conversation.
+                        // Drops what was taken above and every other conversation's message (those
+                        // are stored and load when their chat opens); this visitor's messages that
+                        // arrived since the copy stay for the next pass.
                         lock (DataSouse.GetMessage)
                         {
-                            DataSouse.GetMessage = new List<ConversationMessage>();
+                            DataSouse.GetMessage.RemoveAll(item => messages.Contains(item) || item.Relation_GUID != mm_Temp.Temp_GUID);
                         }
                     }
                 }

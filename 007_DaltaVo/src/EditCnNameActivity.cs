@@ -39,9 +39,8 @@ namespace DaltaVo {
 			buttonSaveEditCnName.Click += async delegate {
 				string CnName = this.eidtTextEditCnName.Text.Trim();
 
-				// The check uses the untrimmed text, so whitespace-only input still passes and
-				// saves an empty CnName.
-				if (this.eidtTextEditCnName.Text != "") {
+				// The check uses the trimmed text, so whitespace-only input saves nothing.
+				if (CnName != "") {
 					SELBENOR.Model.UserInfomation Mm_UserInfomation = JsonConvert.DeserializeObject<SELBENOR.Model.UserInfomation>(DataSouse.DictUserInfomation);
 					Mm_UserInfomation.CnName = CnName;
 					// Name is recomputed on every save: NickName wins, then CnName, then UserNo.

@@ -29,7 +29,7 @@ namespace DaltaVo {
 			Button buttonSaveEditNickname = this.FindViewById<Button>(Resource.Id.submit);
 			buttonSaveEditNickname.Click += async delegate {
 				string NickName = this.editTextEditNickname.Text.Trim();
-				if (this.editTextEditNickname.Text != "") {
+				if (NickName != "") {
 					SELBENOR.Model.UserInfomation Mm_UserInfomation = JsonConvert.DeserializeObject<SELBENOR.Model.UserInfomation>(DataSouse.DictUserInfomation);
 					Mm_UserInfomation.NickName = NickName;
 					// Name is recomputed on every save: NickName wins, then CnName, then UserNo.

@@ -46,6 +46,8 @@ namespace DaltaVo
         /// fresh Guid name; two reads never give the same path.
         /// </summary>
         private ImageView imageViewPhoto;
+        //相机写入的文件
+        private Java.IO.File cameraFile;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -109,8 +111,8 @@ namespace DaltaVo
                             Intent intent = new Intent("android.media.action.IMAGE_CAPTURE");
 
                             // The camera is asked to write to a newly named file under the public
-                            // Pictures directory.
-                            intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(this.originalFile));
+                            // Pictures directory, kept for the crop.
+                            intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(cameraFile = this.originalFile));
                             intent.PutExtra("android.intent.extra.videoQuality", 1);
 
                             // Request code 1000 marks a camera result in OnActivityResult; 1001 is
@@ -193,8 +195,8 @@ namespace DaltaVo
             intent.PutExtra("aspectX", 1);
             intent.PutExtra("aspectY", 1);
             intent.PutExtra("outputFormat", Bitmap.CompressFormat.Jpeg);
-            intent.PutExtra("outputX", "100");
-            intent.PutExtra("outputY", "100");
+            intent.PutExtra("outputX", 100);
+            intent.PutExtra("outputY", 100);
 
             intent.PutExtra("scale", true);
             intent.PutExtra("noFaceDetection", true);
@@ -210,15 +212,16 @@ namespace DaltaVo
 
         protected override void OnActivityResult(int requestCode, Result ResultStatus, Intent data)
         {
-            // -1 is the value of Result.Ok; cancelled or empty results are ignored.
-            if ((int)ResultStatus == -1 && data != null)
+            // -1 is the value of Result.Ok; cancelled results are ignored, and so are empty ones
+            // except the camera's, which wrote to cameraFile and often returns no data.
+            if ((int)ResultStatus == -1 && (data != null || requestCode == 1000))
             {
 
                 //拍照
                 if (requestCode == 1000)
                 {
 
-                    CropRawPhoto(data.Data);
+                    CropRawPhoto(Android.Net.Uri.FromFile(cameraFile));
                 }
                 else if (requestCode == 1001)
                 {

@@ -149,8 +149,7 @@ namespace DaltaVo
                 {
                     buttonSendVerificationCode.Enabled = true;
                     buttonSendVerificationCode.SetTextColor(Color.ParseColor("#ff6700"));                  
-                    Toast toast = Toast.MakeText(this, "获取验证码", ToastLength.Long);
-                    toast.Show();
+                    buttonSendVerificationCode.Text = "获取验证码";
                 }
                 j--;
                 await Task.Delay(1000);

@@ -511,7 +511,7 @@ namespace DaltaVo
                 bll.Insert(mm_ConversationMessage);
                 // Also added to the in-memory message list so open screens can show it without
                 // reloading from the database.
-                DataSouse.GetMessage.Add(mm_ConversationMessage);
+                lock (DataSouse.GetMessage) DataSouse.GetMessage.Add(mm_ConversationMessage);
             }
         }
         /// <summary>
@@ -591,7 +591,7 @@ namespace DaltaVo
                 {
                     DataSouse.GetActivityMessage.Add(new ActivityMessage()
                     {
-                        Type = ActivityType.Activity_Message_Temp_TempListReload
+                        Type = ActivityType.Activity_Message_Group_GroupListReload
                     });
                 }
             }
@@ -628,7 +628,7 @@ namespace DaltaVo
             if (!bll.Exists(mm_ConversationMessage.MessageReceive_GUID))
             {
                 bll.Insert(mm_ConversationMessage);
-                DataSouse.GetMessage.Add(mm_ConversationMessage);
+                lock (DataSouse.GetMessage) DataSouse.GetMessage.Add(mm_ConversationMessage);
             }
         }
         /// <summary>
@@ -719,7 +719,7 @@ namespace DaltaVo
             if (!bll.Exists(mm_ConversationMessage.MessageReceive_GUID))
             {
                 bll.Insert(mm_ConversationMessage);
-                DataSouse.GetMessage.Add(mm_ConversationMessage);
+                lock (DataSouse.GetMessage) DataSouse.GetMessage.Add(mm_ConversationMessage);
             }
             // Always returns true; failures show up as exceptions, not as false.
             return true;
@@ -871,10 +871,9 @@ namespace DaltaVo
 
                 lock (DataSouse.GetActivityMessage)
                 {
-                    // Queues the group reload message, not a visitor-list message.
                     DataSouse.GetActivityMessage.Add(new ActivityMessage()
                     {
-                        Type = ActivityType.Activity_Message_Group_GroupListReload
+                        Type = ActivityType.Activity_Message_Temp_TempListReload
                     });
                 }
                 if (user_guid != souse.Uid.ToString())
@@ -964,7 +963,7 @@ namespace DaltaVo
                         {
                             DataSouse.GetActivityMessage.Add(new ActivityMessage()
                             {
-                                Type = ActivityType.Activity_Message_Temp_TempListReload
+                                Type = ActivityType.Activity_Message_Friend_FriendListReload
                             });
                         }
                     }
@@ -1007,7 +1006,7 @@ namespace DaltaVo
                             {
                                 DataSouse.GetActivityMessage.Add(new ActivityMessage()
                                 {
-                                    Type = ActivityType.Activity_Message_Temp_TempListReload
+                                    Type = ActivityType.Activity_Message_Group_GroupListReload
                                 });
                             }
                             break;

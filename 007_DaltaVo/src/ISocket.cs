@@ -42,7 +42,8 @@ namespace DaltaVo
                     DataSouse.GetActivityMessage.Add(new ActivityMessage { Message = "正在连接" });
                 }
                 // A fresh socket is made on every attempt, so a retry never reuses one that has
-                // already failed.
+                // already failed; the previous one is closed first.
+                DataSouse.socket?.Close();
                 DataSouse.socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IAsyncResult connResult = DataSouse.socket.BeginConnect(new IPEndPoint(ValueIPAddress.ServiceIP, 10001), null, null);
                 // Waits at most 1000 ms. If the connect has not finished by then, the attempt

@@ -15,7 +15,7 @@ namespace DaltaVo
         public override bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request)
         {
             view.LoadUrl(request.Url.ToString());
-            return false;
+            return true;
         }
     }
 

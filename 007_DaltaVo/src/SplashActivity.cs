@@ -6,6 +6,7 @@ using Android.OS;
 using SELBENOR.Comm;
 using SELBENOR.Controller;
 using SELBENOR.DAL;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace DaltaVo {
@@ -15,6 +16,7 @@ namespace DaltaVo {
 	/// </summary>
 	[Activity(MainLauncher = true, Label = "@string/app_name", ClearTaskOnLaunch = false, NoHistory = true, AlwaysRetainTaskState = true, ScreenOrientation = ScreenOrientation.Portrait)]
 	public class SplashActivity : BaseActivity {
+		CancellationTokenSource startup;
 		protected override void OnCreate(Bundle savedInstanceState) {
 			base.OnCreate(savedInstanceState);
 			// A launcher intent that arrives when the app's task is already running would stack a
@@ -30,21 +32,26 @@ namespace DaltaVo {
 		}
 
 		/// <summary>
-		/// Because this runs in OnResume, each time the activity resumes it starts another delayed
-		/// launch of LoginActivity.
+		/// Each resume starts a delayed launch of LoginActivity; OnPause cancels it, so leaving the
+		/// splash opens nothing and a later resume starts the delay again.
 		/// </summary>
 		protected override void OnResume() {
 			base.OnResume();
 			this.SetContentView(Resource.Layout.activity_splash);
 
+			CancellationToken token = (startup = new CancellationTokenSource()).Token;
 			new Task(new Action(delegate () {
-				this.SimulateStartup();
+				this.SimulateStartup(token);
 			})).Start();
 		}
-		private async void SimulateStartup() {
+		protected override void OnPause() {
+			startup.Cancel();
+			base.OnPause();
+		}
+		private async void SimulateStartup(CancellationToken token) {
 			// The two-second delay runs off the UI thread; only StartActivity is called after it.
 			await Task.Delay(2000);  //延时2秒执行
-			this.StartActivity(new Intent(Android.App.Application.Context, typeof(LoginActivity)));
+			if (!token.IsCancellationRequested) this.StartActivity(new Intent(Android.App.Application.Context, typeof(LoginActivity)));
 		}
 	}
 }

@@ -560,7 +560,7 @@ public static class Phone
         }
         else if (caller != null && code >= 0)
         {
-            results.Add((caller, code, intent.Action));
+            results.Add((caller, code, intent.Data == null ? intent.Action : intent.Action + " " + intent.Data));
             ToStopped(caller);
         }
         else

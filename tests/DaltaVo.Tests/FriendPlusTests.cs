@@ -19,7 +19,7 @@ namespace DaltaVo.Tests
                 using (var app = new AppSession())
                 {
                     string screen = app.Do("tap imageButtonFriendPlus", "type editTextSubAccount 1380013");
-                    Assert.Contains("buttonSendVerificationCode Button \"发送验证码\" enabled=false", screen);
+                    Assert.Contains("buttonSendVerificationCode Button \"获取验证码\" enabled=false", screen);
                     Assert.Contains("toast: 子账号只能是手机或邮箱", app.Do("tap buttonAddSubAccount"));
                     app.Do("type editTextSubAccount 13800138000", "tap buttonSendVerificationCode");
                     string wrong = app.Do("type editTextVerificationCode 000000", "tap buttonAddSubAccount");

@@ -122,7 +122,8 @@ namespace DaltaVo.Tests
                 Assert.DoesNotContain("waiting:", app.Do("deny"));
                 string camera = app.Do("tap imageButtonMenu", "menu 拍照", "allow");
                 Assert.Contains("waiting: android.media.action.IMAGE_CAPTURE (request 1000)", camera);
-                Assert.Contains("(request 1002)", app.Do("result ok file:///sdcard/Pictures/a.png"));
+                // The camera answers with no data: the crop takes the file the camera was told to write.
+                Assert.Matches("waiting: com.android.camera.action.CROP file://.*/Pictures/mn_[0-9a-f]{32}.png \\(request 1002\\)", app.Do("result ok"));
                 Assert.Contains("(request 1001)", app.Do("result ok", "tap imageButtonMenu", "menu 从相册选择"));
                 Assert.Contains("(request 1002)", app.Do("result ok content://media/external/images/1"));
             }

@@ -28,6 +28,16 @@ namespace DaltaVo.Tests
         }
 
         [Fact]
+        public void SplashLeftWithBackOpensNothing()
+        {
+            using (var app = new AppSession(false))
+            {
+                app.Do("back", "wait 2.5");
+                Assert.Contains("== (no screen)", app.Do("screen"));
+            }
+        }
+
+        [Fact]
         public void LoginRefusesEmptyAndWrongPassword()
         {
             using (var app = new AppSession(false))
