@@ -14,7 +14,7 @@ namespace SELBENOR.Net
 			{
 				OkHttpClient client = new OkHttpClient();
 				client.SetConnectTimeout(20, TimeUnit.Seconds);
-				Request request = new Request.Builder().Url(HttpsToHttp(UrlString)).Build();
+				Request request = new Request.Builder().Url(UrlString).Build();
 				Response response = await client.NewCall(request).ExecuteAsync();
 				if (response.IsSuccessful) return response.Body().String();
 			}
@@ -31,7 +31,7 @@ namespace SELBENOR.Net
 			{
 				OkHttpClient client = new OkHttpClient();
 				client.SetConnectTimeout(20, TimeUnit.Seconds);
-				Request request = new Request.Builder().Url(HttpsToHttp(UrlString)).Build();
+				Request request = new Request.Builder().Url(UrlString).Build();
 				Response response = await client.NewCall(request).ExecuteAsync();
 				if (response.IsSuccessful) return await response.Body().BytesAsync();
 			}
@@ -48,7 +48,7 @@ namespace SELBENOR.Net
 			{
 				OkHttpClient client = new OkHttpClient();
 				client.SetConnectTimeout(20, Java.Util.Concurrent.TimeUnit.Seconds);
-				Request request = new Request.Builder().Url(HttpsToHttp(UrlString)).Build();
+				Request request = new Request.Builder().Url(UrlString).Build();
 				Response response = client.NewCall(request).Execute();
 				if (response.IsSuccessful) return response.Body().ByteStream();
 			}
@@ -57,12 +57,6 @@ namespace SELBENOR.Net
 				Console.Write(ex.Message);
 			}
 			return null;
-		}
-
-		private static String HttpsToHttp(String UrlString)
-        {
-			if (UrlString.Length > 6) { if (UrlString.Substring(0, 6).ToLower() == "https:") UrlString = "http:" + UrlString.Substring(6); }
-			return UrlString;
 		}
 
 	}

@@ -1,9 +1,14 @@
 // Stands in for the rest of Mono.Android the code calls (Android.Graphics/Util/Net/Provider/Runtime,
 // Java.*), for the platform glue of Xamarin.Essentials, and for the libraries FFImageLoading,
-// Plugin.Permissions and Square.OkHttp (real HTTP over one shared System.Net.Http.HttpClient).
+// Plugin.Permissions and Square.OkHttp (real HTTP over one shared System.Net.Http.HttpClient, on the
+// phone's network: every host name leads to the chat service stand-in, whose certificate the phone trusts).
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -257,8 +262,38 @@ namespace Square.OkHttp
         static HttpClient shared;
         internal long ConnectMillis = 10000, ReadMillis = 10000;
 
-        /// <summary>Made on first use, so an HttpClient.DefaultProxy set before then applies.</summary>
-        internal static HttpClient Http => LazyInitializer.EnsureInitialized(ref shared, () => new HttpClient { Timeout = Timeout.InfiniteTimeSpan });
+        /// <summary>Where the chat service stand-in writes its certificate (its ChatServer.CertificateFile).</summary>
+        static readonly string ServiceCertificate = Path.Combine(Path.GetTempPath(), "chatservice.cer");
+
+        /// <summary>
+        /// The phone's network, made on first use: every host name leads to the chat service stand-in (setting
+        /// CHAT_ADDRESS, default 127.0.0.1:5080), as a phone's DNS would, and TLS trusts the service's certificate,
+        /// as a phone with the company's certificate installed would; the host name is still checked.
+        /// </summary>
+        internal static HttpClient Http => LazyInitializer.EnsureInitialized(ref shared, () => new HttpClient(new SocketsHttpHandler
+        {
+            UseProxy = false,
+            ConnectCallback = async (context, token) =>
+            {
+                var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
+                await socket.ConnectAsync(IPEndPoint.Parse(Environment.GetEnvironmentVariable("CHAT_ADDRESS") ?? "127.0.0.1:5080"), token).ConfigureAwait(false);
+                return new NetworkStream(socket, true);
+            },
+            SslOptions = { RemoteCertificateValidationCallback = Trusted }
+        }) { Timeout = Timeout.InfiniteTimeSpan });
+
+        static bool Trusted(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+        {
+            if (certificate == null || (errors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0 || !File.Exists(ServiceCertificate))
+            {
+                return false;
+            }
+            using var trusted = new X509Chain();
+            trusted.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            trusted.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            trusted.ChainPolicy.CustomTrustStore.Add(X509CertificateLoader.LoadCertificateFromFile(ServiceCertificate));
+            return trusted.Build(X509CertificateLoader.LoadCertificate(certificate.GetRawCertData()));
+        }
 
         public void SetConnectTimeout(long timeout, TimeUnit unit) => ConnectMillis = unit.ToMillis(timeout);
         public Call NewCall(Request request) => new Call(this, request);

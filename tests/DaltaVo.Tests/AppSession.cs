@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Http;
 using Android.Host;
 using ChatService;
 using SELBENOR.Config;
@@ -17,7 +15,6 @@ namespace DaltaVo.Tests
 
         public AppSession(bool login = true, Action beforeStart = null)
         {
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:5080");
             string folder = Path.Combine(Path.GetTempPath(), "daltavo-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             ValueString.DBPath = Path.Combine(folder, "{0}.db3");

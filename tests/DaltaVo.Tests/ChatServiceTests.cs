@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ChatService;
@@ -14,14 +12,13 @@ using Xunit;
 
 namespace DaltaVo.Tests
 {
-    /// <summary>The chat service in-process, reached through the app's own IRead over HTTP (the service is the proxy).</summary>
+    /// <summary>The chat service in-process, reached through the app's own IRead over HTTPS on the phone's network.</summary>
     public class ChatServiceTests : IDisposable
     {
         readonly ChatServer server;
 
         public ChatServiceTests()
         {
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:5080");
             server = ChatServer.Start();
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the chat service (HTTP API + TCP message server) that DaltaVo talks to; not part of the app.
-// Start/Stop, the TCP listener on 127.0.0.1:10001, stdin pseudo-connections, and the HTTP API on 127.0.0.1:5080.
+// Start/Stop, the TCP listener on 127.0.0.1:10001, stdin pseudo-connections, and the HTTPS API on 127.0.0.1:5080.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -60,6 +61,8 @@ public sealed partial class ChatServer
 {
     public const int HttpPort = 5080, TcpPort = 10001;
     public const string SeedFile = "chatservice.seed.json";
+    /// <summary>Where the service writes the certificate it made for api.chatservice.example; the phone stand-in trusts it.</summary>
+    public static readonly string CertificateFile = Path.Combine(Path.GetTempPath(), "chatservice.cer");
 
     readonly object gate = new object();
     readonly Store store;
@@ -87,7 +90,8 @@ public sealed partial class ChatServer
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = new string[0], ContentRootPath = dir });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, HttpPort));
+            X509Certificate2 certificate = Certificate();
+            builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, HttpPort, l => l.UseHttps(certificate)));
             server.app = builder.Build();
             server.app.Run(server.HttpAsync);
             server.app.StartAsync().GetAwaiter().GetResult();
@@ -99,6 +103,18 @@ public sealed partial class ChatServer
         }
         _ = server.AcceptAsync();
         return server;
+    }
+
+    /// <summary>A new self-signed certificate for the service's host name, its public part written to CertificateFile.</summary>
+    static X509Certificate2 Certificate()
+    {
+        var request = new CertificateRequest("CN=api.chatservice.example", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddDnsName("api.chatservice.example");
+        request.CertificateExtensions.Add(names.Build());
+        X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        File.WriteAllBytes(CertificateFile, certificate.Export(X509ContentType.Cert));
+        return certificate;
     }
 
     /// <summary>Closes both listeners and every TCP connection (clients see the peer close).</summary>

@@ -10,7 +10,7 @@ internal static class Program
     static void Main()
     {
         ChatServer server = ChatServer.Start();
-        Console.WriteLine("chat service: http 127.0.0.1:" + ChatServer.HttpPort + ", tcp 127.0.0.1:" + ChatServer.TcpPort);
+        Console.WriteLine("chat service: https 127.0.0.1:" + ChatServer.HttpPort + ", tcp 127.0.0.1:" + ChatServer.TcpPort);
         // stdin is read on a background thread, so EOF keeps the service running and Ctrl+C still ends it.
         var input = new Thread(() =>
         {
