@@ -5,7 +5,8 @@ namespace SELBENOR.Model
 {
     /// <summary>
     /// Friend_GUID is the primary key, so each friendship of the logged-in user is its own row;
-    /// FirstChar is derived on load and not stored. String columns have no MaxLength, so SQLite-net declares them with its default varchar size. DateTime
+    /// FirstChar is derived on load and not stored. String columns have no MaxLength, so
+    /// SQLite-net declares them with its default varchar size. DateTime
     /// columns are stored in the format the connection chooses.
     /// </summary>
     [Table("Friend")]
