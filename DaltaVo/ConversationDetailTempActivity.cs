@@ -316,10 +316,10 @@ namespace DaltaVo
                              {
                                  ImageService.Instance.LoadCompiledResource("@drawable/im_avatar_unknow").Into(imageViewHead);
                              }
-                             var imageViewEmogo = view.FindViewById<ImageView>(Resource.Id.imageView_Emogi);
+                             var imageViewEmogi = view.FindViewById<ImageView>(Resource.Id.imageView_Emogi);
                              // The drawable name is the content with surrounding braces trimmed.
                              // For example, "{abc}" becomes "@drawable/abc".
-                             ImageService.Instance.LoadCompiledResource("@drawable/" + item.Contents.Trim(new char[] { '{', '}' })).Into(imageViewEmogo);
+                             ImageService.Instance.LoadCompiledResource("@drawable/" + item.Contents.Trim(new char[] { '{', '}' })).Into(imageViewEmogi);
                          }
                          else
                          {
@@ -346,8 +346,8 @@ namespace DaltaVo
                              // The visitor has no photo here. Sex 0 gets the women avatar, and any
                              // other value gets the men avatar.
                              ImageService.Instance.LoadCompiledResource(mm_Temp.BaseInfo.Sex == 0 ? "@drawable/im_avatar_women" : "@drawable/im_avatar_men").Into(imageViewHead);
-                             var imageViewEmogo = view.FindViewById<ImageView>(Resource.Id.imageView_Emogi_left);
-                             ImageService.Instance.LoadCompiledResource("@drawable/" + item.Contents.Trim(new char[] { '{', '}' })).Into(imageViewEmogo);
+                             var imageViewEmogi = view.FindViewById<ImageView>(Resource.Id.imageView_Emogi_left);
+                             ImageService.Instance.LoadCompiledResource("@drawable/" + item.Contents.Trim(new char[] { '{', '}' })).Into(imageViewEmogi);
                          }
                          else
                          {
@@ -378,8 +378,8 @@ namespace DaltaVo
             var emogiAdapter = new IAdapter<Emogi>(this, IEmogi.Items, Resource.Layout.ConversationDetailTempEmogiItemLayout,
                   (View view, Emogi item) =>
                  {
-                     var imageViewEmogo = view.FindViewById<ImageView>(Resource.Id.imageView_Emogi);
-                     ImageService.Instance.LoadCompiledResource("@drawable/" + item.Drawable).Into(imageViewEmogo);
+                     var imageViewEmogi = view.FindViewById<ImageView>(Resource.Id.imageView_Emogi);
+                     ImageService.Instance.LoadCompiledResource("@drawable/" + item.Drawable).Into(imageViewEmogi);
 
                      var textViewEmogi = view.FindViewById<TextView>(Resource.Id.textView_Emogi);
                      textViewEmogi.Text = item.CnName;

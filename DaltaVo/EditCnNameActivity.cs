@@ -25,7 +25,7 @@ namespace DaltaVo {
 	/// </summary>
 	[Activity(Label = "EditCnNameActivity", NoHistory = true, ScreenOrientation = ScreenOrientation.Portrait, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
 	public class EditCnNameActivity : BaseActivity {
-		private TextView eidtTextEditCnName;
+		private TextView editTextEditCnName;
 		protected override void OnCreate(Bundle savedInstanceState) {
 			base.OnCreate(savedInstanceState);
 			this.SetContentView(Resource.Layout.activity_edit_cnname);
@@ -33,11 +33,11 @@ namespace DaltaVo {
 			imageButtonToLast.Click += delegate {
 				this.Finish();
 			};
-			this.eidtTextEditCnName = this.FindViewById<TextView>(Resource.Id.editTextEditCnName);
+			this.editTextEditCnName = this.FindViewById<TextView>(Resource.Id.editTextEditCnName);
 			var handler = new IEHander(this);
 			Button buttonSaveEditCnName = this.FindViewById<Button>(Resource.Id.submit);
 			buttonSaveEditCnName.Click += async delegate {
-				string CnName = this.eidtTextEditCnName.Text.Trim();
+				string CnName = this.editTextEditCnName.Text.Trim();
 
 				// The check uses the trimmed text, so whitespace-only input saves nothing.
 				if (CnName != "") {
@@ -86,7 +86,7 @@ namespace DaltaVo {
 			SELBENOR.Model.UserInfomation userInfomation = JsonConvert.DeserializeObject<SELBENOR.Model.UserInfomation>(DataSouse.DictUserInfomation);
 			// Runs on every start, so the field is refilled from the cache each time the screen
 			// comes back.
-			this.eidtTextEditCnName.Text = userInfomation.CnName;
+			this.editTextEditCnName.Text = userInfomation.CnName;
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace DaltaVo
     public class EditTelActivity : BaseActivity
 
     {
-        private Android.Widget.TextView eidtTextEditTel;
+        private Android.Widget.TextView editTextEditTel;
 
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
@@ -37,7 +37,7 @@ namespace DaltaVo
                 this.Finish();
 
             };
-            eidtTextEditTel= FindViewById<Android.Widget.TextView>(Resource.Id.eidtTextEditTel);
+            editTextEditTel= FindViewById<Android.Widget.TextView>(Resource.Id.eidtTextEditTel);
 
             // Arg1 7 marks the messages sent to the handler as coming from this screen.
             var handler = new IEHander(this);
@@ -46,7 +46,7 @@ namespace DaltaVo
             buttonConfirm.Click += async (o, e) =>
             {
                 // Surrounding spaces are trimmed, so input made only of spaces counts as empty.
-                string Tel = eidtTextEditTel.Text.Trim();
+                string Tel = editTextEditTel.Text.Trim();
 
                 // An empty number closes the screen without sending or changing anything.
                 if (Tel != "")
@@ -109,7 +109,7 @@ namespace DaltaVo
             UserInfomation Mm_UserInfomation = JsonConvert.DeserializeObject<UserInfomation>(DataSouse.DictUserInfomation);
             // OnStart reloads the stored number, so text typed before the screen was hidden is
             // replaced.
-            eidtTextEditTel.Text = Mm_UserInfomation.Tel;
+            editTextEditTel.Text = Mm_UserInfomation.Tel;
 
         }
     }

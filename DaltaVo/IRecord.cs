@@ -452,20 +452,20 @@ namespace DaltaVo
                     }
                 }
 
-                string AdderedName = string.Empty;
+                string AddedName = string.Empty;
                 // Each array item names an invited user by user_guid; members not found in the
                 // refreshed group are left out. Names are joined with "、" and the trailing one
                 // trimmed, e.g. "A、B、" becomes "A、B".
-                foreach (var itme in datalist)
+                foreach (var item in datalist)
                 {
-                    GroupChildPerson groupPerson = mm_Group.GroupPersons.Find(groupPerson => groupPerson.AllUser_GUID == Convert.ToInt32(itme[ "user_guid" ]));
+                    GroupChildPerson groupPerson = mm_Group.GroupPersons.Find(groupPerson => groupPerson.AllUser_GUID == Convert.ToInt32(item[ "user_guid" ]));
                     if (groupPerson != null)
                     {
-                        AdderedName = AdderedName + groupPerson.Name + "、";
+                        AddedName = AddedName + groupPerson.Name + "、";
                     }
                 }
 
-                Tips = string.Format("{0} 邀请 {1} 加入到群聊", "\"" + AdderName + "\"", "\"" + AdderedName.TrimEnd('、') + "\"");
+                Tips = string.Format("{0} 邀请 {1} 加入到群聊", "\"" + AdderName + "\"", "\"" + AddedName.TrimEnd('、') + "\"");
                 // The notice is stored as a local conversation message of the group.
                 SaveConversationMessage(Tips);
                 lock (DataSouse.GetActivityMessage)
@@ -542,35 +542,35 @@ namespace DaltaVo
                 GroupChildPerson groupPerson = mm_Group.GroupPersons.Find(gp => gp.State == 1 && gp.AllUser_GUID == souse.Uid);
                 if (groupPerson != null)
                 {
-                    int deler_guid = Convert.ToInt32(user_guid);
-                    string DelerName = "你";
+                    int deleter_guid = Convert.ToInt32(user_guid);
+                    string DeleterName = "你";
                     // The remover is shown as "你" when it is the current user or cannot be found
                     // in the group.
-                    if (deler_guid != souse.Uid)
+                    if (deleter_guid != souse.Uid)
                     {
-                        GroupChildPerson delGroupPerson = mm_Group.GroupPersons.Find(gp => gp.AllUser_GUID == deler_guid);
+                        GroupChildPerson delGroupPerson = mm_Group.GroupPersons.Find(gp => gp.AllUser_GUID == deleter_guid);
                         if (delGroupPerson != null)
                         {
-                            DelerName = delGroupPerson.Name;
+                            DeleterName = delGroupPerson.Name;
                         }
                     }
-                    Tips = string.Format("你被 {0} 移除群聊", "\"" + DelerName + "\"");
+                    Tips = string.Format("你被 {0} 移除群聊", "\"" + DeleterName + "\"");
                     SaveGroupUserDel(Tips);
 
                 }
                 else
                 {
-                    int deler_guid = Convert.ToInt32(user_guid);
-                    string DelerName = "你";
-                    if (deler_guid != souse.Uid)
+                    int deleter_guid = Convert.ToInt32(user_guid);
+                    string DeleterName = "你";
+                    if (deleter_guid != souse.Uid)
                     {
-                        GroupChildPerson delGroupPerson = mm_Group.GroupPersons.Find(gp => gp.AllUser_GUID == deler_guid);
+                        GroupChildPerson delGroupPerson = mm_Group.GroupPersons.Find(gp => gp.AllUser_GUID == deleter_guid);
                         if (delGroupPerson != null)
                         {
-                            DelerName = delGroupPerson.Name;
+                            DeleterName = delGroupPerson.Name;
                         }
                     }
-                    string DeleredName = string.Empty;
+                    string DeletedName = string.Empty;
                     foreach (var item in datalist)
                     {
                         // Removed members are matched by groupperson_guid, not by user id as in
@@ -578,10 +578,10 @@ namespace DaltaVo
                         GroupChildPerson delGroupPerson = mm_Group.GroupPersons.Find(gp => gp.GroupPerson_GUID == item[ "groupperson_guid" ].ToString());
                         if (delGroupPerson != null)
                         {
-                            DeleredName = DeleredName + delGroupPerson.Name + "、";
+                            DeletedName = DeletedName + delGroupPerson.Name + "、";
                         }
                     }
-                    Tips = string.Format("{0} 已将 {1} 移除群", "\"" + DelerName + "\"", "\"" + DeleredName.TrimEnd('、') + "\"");
+                    Tips = string.Format("{0} 已将 {1} 移除群", "\"" + DeleterName + "\"", "\"" + DeletedName.TrimEnd('、') + "\"");
 
                     SaveGroupUserDel(Tips);
                 }

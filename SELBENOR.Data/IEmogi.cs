@@ -126,14 +126,14 @@ namespace SELBENOR.Data
                         }                                                                        
                         // The name is converted to pinyin so that Chinese names sort under a Latin
                         // letter.
-                        var ChineseChar = Pinyin.GetPinyin(item.Name, System.Text.Encoding.Default);
-                        // A[0] throws when the name, and so its pinyin, is empty.
-                        var A = ChineseChar.ToUpper().ToCharArray();                        
+                        var PinyinName = Pinyin.GetPinyin(item.Name, System.Text.Encoding.Default);
+                        // Letters[0] throws when the name, and so its pinyin, is empty.
+                        var Letters = PinyinName.ToUpper().ToCharArray();                        
                         // Anything that is not A to Z becomes '#'. A digit-led name such as
                         // "9lives" is filed under '#'.
-                        if ("ABCDEFGHIJKLMNOPQRSTUVWXYZ#".Contains(A[0]))
+                        if ("ABCDEFGHIJKLMNOPQRSTUVWXYZ#".Contains(Letters[0]))
                         {
-                            item.FirstChar = A[0];
+                            item.FirstChar = Letters[0];
                         }
                         else
                         {

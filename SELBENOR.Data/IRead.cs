@@ -45,9 +45,9 @@ namespace SELBENOR.Data
         /// Fetches one friend by GUID. It returns null when the response is null, when "state" is
         /// false, or when "data" holds no items.
         /// </summary>
-        public static async Task<Friend> UpdateFriendAsync(string Token, string ThisTemp_GUID)
+        public static async Task<Friend> UpdateFriendAsync(string Token, string ThisFriend_GUID)
         {
-            var JsonFriend = await GetFriend(Token, ThisTemp_GUID);
+            var JsonFriend = await GetFriend(Token, ThisFriend_GUID);
             if (JsonFriend != null)
             {
                 // A non-JSON body makes JObject.Parse throw rather than return null.
