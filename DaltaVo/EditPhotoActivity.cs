@@ -130,7 +130,7 @@ namespace DaltaVo
 
                        
 
-                        Intent intent = new Intent(Intent.ActionGetContent, (Android.Net.Uri)null);
+                        Intent intent = new Intent(Intent.ActionGetContent, null);
                         intent.SetType("image/*");
 
                         intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(this.originalFile));
@@ -212,9 +212,9 @@ namespace DaltaVo
 
         protected override void OnActivityResult(int requestCode, Result ResultStatus, Intent data)
         {
-            // -1 is the value of Result.Ok; cancelled results are ignored, and so are empty ones
-            // except the camera's, which wrote to cameraFile and often returns no data.
-            if ((int)ResultStatus == -1 && (data != null || requestCode == 1000))
+            // Cancelled results are ignored, and so are empty ones except the camera's, which
+            // wrote to cameraFile and often returns no data.
+            if (ResultStatus == Result.Ok && (data != null || requestCode == 1000))
             {
 
                 //拍照

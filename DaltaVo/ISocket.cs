@@ -256,7 +256,7 @@ namespace DaltaVo
                     {
                         // Failure replies show the server's "msg" text as a status notice, and no
                         // handler runs.
-                        DataSouse.GetActivityMessage.Add(new ActivityMessage { Message = objRecv["msg"]. ToString() });
+                        DataSouse.GetActivityMessage.Add(new ActivityMessage { Message = objRecv["msg"].ToString() });
                     }
                 }
             }

@@ -150,11 +150,7 @@ namespace SELBENOR.Controller
                 // of them are loaded and cached as a side effect.
                 if (_conversationItems == null)
                 {
-                    // This empty list is replaced on the next line; only the sorted result is
-                    // kept.
-                    _conversationItems = new List<Conversation>();
-                    IConversation iConversation = new IConversation(Uid, FriendItems, GroupItems, TempItems);
-                    _conversationItems = iConversation.ItemsSort();
+                    _conversationItems = new IConversation(Uid, FriendItems, GroupItems, TempItems).ItemsSort();
                 }
                 return _conversationItems;
             }

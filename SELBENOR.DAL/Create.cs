@@ -52,8 +52,7 @@ namespace SELBENOR.DAL
             using (var conn = new SQLite.SQLiteConnection(string.Format(Config.ValueString.DBPath, "comm"), true))
             {
                 // SQLite-net drops with IF EXISTS, so dropping a missing table does not throw.
-                int result = conn.DropTable<Model.AllUser>();
-                return result.GetTypeCode();
+                return conn.DropTable<Model.AllUser>().GetTypeCode();
             }
         }
     }
@@ -81,8 +80,7 @@ namespace SELBENOR.DAL
             // different file.
             using (var conn = new SQLite.SQLiteConnection(string.Format(Config.ValueString.DBPath, this.uid), true))
             {
-                int result = conn.DropTable<Model.ConversationMessage>();
-                return result.GetTypeCode();
+                return conn.DropTable<Model.ConversationMessage>().GetTypeCode();
             }
         }
     }/// <summary>
